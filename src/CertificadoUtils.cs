@@ -165,7 +165,7 @@ namespace SharedUtils
 
                 try
                 {
-                    store.Open(OpenFlags.OpenExistingOnly);
+                    store.Open(OpenFlags.ReadOnly);
 
                     X509Certificate2Collection certs = store.Certificates.Find(X509FindType.FindByThumbprint, thumbPrint, false);
                     X509Certificate2Enumerator enumerator = certs.GetEnumerator();

@@ -91,10 +91,9 @@ namespace SharedUtils
             {
                 var sb = new StringBuilder();
                 
-                // The output has nine format values but only eight are supplied before NewLine, so
-                // the placeholders shift from their labels. An unknown code throws
-                // KeyNotFoundException.
-                sb.Append(string.Format("<Municipio nome=\"{0}\" {1}=\"{2}\" {3}=\"{4}\" {5}=\"{6}\" {7}=\"{8}\" {9}=\"{10}\" {11}=\"{12}\" />{13}",
+                // Each of the eight values goes under its MunicipioKeyValues name, in the form
+                // MunicipioSettings.xml holds it. An unknown code throws KeyNotFoundException.
+                sb.Append(string.Format("<Municipio codIbgeKey=\"{0}\" modelo=\"{1}\" classe=\"{2}\" municipio=\"{3}\" urlProd=\"{4}\" urlHomolog=\"{5}\" tag=\"{6}\" expect100=\"{7}\" />{8}",
                 configByMunicipio[codIbgeMunicipio].GetConfig()[MunicipioKeyValues.codIbgeKey.ToString()],
                 configByMunicipio[codIbgeMunicipio].GetConfig()[MunicipioKeyValues.modelo.ToString()],
                 configByMunicipio[codIbgeMunicipio].GetConfig()[MunicipioKeyValues.classe.ToString()],
