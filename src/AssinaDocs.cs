@@ -107,7 +107,7 @@ namespace SharedUtils
             using (ThreadContext.Stacks["AssinaDocs"].Push("AssinaTextoRSASHA1"))
             {
                 Log.Info("Assinando arquivo com o certificado digital");
-                RSACryptoServiceProvider chavePrivada = (RSACryptoServiceProvider)certificado.PrivateKey;
+                RSA chavePrivada = certificado.GetRSAPrivateKey();
                 RSAPKCS1SignatureFormatter rsaFormatter = new RSAPKCS1SignatureFormatter(chavePrivada);
                 SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
 
@@ -249,7 +249,7 @@ namespace SharedUtils
                     //Configurar o XML para assinar
                     SignedXml signedXml = new SignedXml(xml);
 
-                    signedXml.SigningKey = x509Certificate.PrivateKey;
+                    signedXml.SigningKey = x509Certificate.GetRSAPrivateKey();
 
                     //Referencia da URL.
                     Reference reference = new Reference();
@@ -321,14 +321,14 @@ namespace SharedUtils
                 XmlNamespaceManager manager = new XmlNamespaceManager(new NameTable());
                 manager.AddNamespace("sig", "http://www.w3.org/2000/09/xmldsig#");
                 manager.AddNamespace("nfse", "http://localhost:8080/WsNFe2/lote_rps");
-                //verifica se não tem! mas so faz se tiver a tag
+                //sem a tag de assinatura a mensagem não é válida
                 XmlNodeList signatureList = messageToVerify.SelectNodes("//sig:Signature", manager);
                 if (signatureList.Count == 0)
-                    return true;
+                    return false;
 
                 XmlElement signature = (XmlElement)signatureList[signatureList.Count - 1];
                 if (signature == null)
-                    return true;
+                    return false;
 
                 SignedXml signedXml = new SignedXml(messageToVerify);
                 signedXml.LoadXml(signature);

@@ -115,7 +115,7 @@ namespace SharedUtils
                 }
                 else //é o conteúdo em base64. Consegue carregar a própria chave privada.
                 {
-                    Log.Debug(String.Format("Carregando certificado por Blob.: {0}", certFileNameOrThumbPrintOrBase64));
+                    Log.Debug("Carregando certificado por Blob.");
                     cert = AbreCertificadoBase(certFileNameOrThumbPrintOrBase64, senha, x509KeyStorageFlags);
                 }
 
@@ -126,7 +126,7 @@ namespace SharedUtils
                 }
                 else
                 {
-                    string msg = string.Format("Certificado testado: {0}", certFileNameOrThumbPrintOrBase64);
+                    string msg = string.Format("Certificado testado: {0}", File.Exists(certFileNameOrThumbPrintOrBase64) || certFileNameOrThumbPrintOrBase64.Length < 100 ? certFileNameOrThumbPrintOrBase64 : "Blob");
                     Log.Debug(msg);
                 }
                 status = VerificaSituacao(cert);

@@ -60,9 +60,9 @@ namespace SharedUtils
             get { return comunicarErrosSmpt; }
             set
             {
-                if (!string.IsNullOrWhiteSpace(value.ToString(CultureInfo.InvariantCulture)))
+                if (!string.IsNullOrWhiteSpace(value?.ToString(CultureInfo.InvariantCulture)))
                 {
-                    if (value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ERRO") || value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ON"))
+                    if (!value.Contains("@") && (value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ERRO") || value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ON")))
                         value = "alertas@empresa.example";
                 }
                 comunicarErrosSmpt = value;
@@ -84,7 +84,7 @@ namespace SharedUtils
             get { return maxTentativasEnvio; }
             set
             {
-                if (string.IsNullOrWhiteSpace(value.ToString(CultureInfo.InvariantCulture)))
+                if (value == 0)
                     value = 100;
                 maxTentativasEnvio = value;
             }
@@ -94,7 +94,7 @@ namespace SharedUtils
             get { return maxTentativasConsulta; }
             set
             {
-                if (string.IsNullOrWhiteSpace(value.ToString(CultureInfo.InvariantCulture)))
+                if (value == 0)
                     value = 100;
                 maxTentativasConsulta = value;
             }

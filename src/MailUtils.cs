@@ -17,7 +17,7 @@ namespace SharedUtils
             using (ThreadContext.Stacks["NDC"].Push("VALIDATE_EMAIL"))
             {
                 if (mail == null) return false;
-                return Regex.IsMatch(mail, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z][\-a-z]*[a-z]))$");
+                return Regex.IsMatch(mail, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z][\-a-z]*[a-z]))$", RegexOptions.IgnoreCase);
             }
         }
 

@@ -79,13 +79,13 @@ namespace SharedUtils.Tests
         }
 
         [Fact]
-        public void VerifyMessage_FalsoQuandoUmValorAssinadoMuda()
+        public void VerifyMessage_FalsoQuandoUmValorAssinadoMudaOuSemAssinatura()
         {
             var doc = Carrega(AssinaDocs.AssinaLote(Stream(Lote), "LoteRps", Dados.Certificado()));
             doc.SelectSingleNode("//n:NumeroLote", Nomes(doc)).InnerText = "2";
 
             Assert.False(new AssinaDocs().VerifyMessage(doc));
-            Assert.True(new AssinaDocs().VerifyMessage(Carrega(Stream(Lote))));
+            Assert.False(new AssinaDocs().VerifyMessage(Carrega(Stream(Lote))));
         }
 
         [Fact]

@@ -18,10 +18,13 @@ namespace SharedUtils.Tests
             Assert.Equal("Sucesso na carga do certificado.", status.GetDescriptionValue());
 
             var blob = Convert.ToBase64String(File.ReadAllBytes(Dados.Arquivo("valido.pfx")));
+            var antes = Dados.Log().Length;
             var doBlob = GetCertificate(blob, "1234", false, out status);
             Assert.Equal(SituacaoCertificado.Sucesso, status);
             Assert.Equal(cert.Thumbprint, doBlob.Thumbprint);
             Assert.True(doBlob.HasPrivateKey);
+            Assert.Null(GetCertificate(blob, "errada", false, out status));
+            Assert.DoesNotContain(blob.Substring(0, 100), Dados.Log().Substring(antes));
         }
 
         [Theory]

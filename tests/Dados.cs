@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using log4net.Appender;
 using System.Security.Cryptography.X509Certificates;
 using SharedUtils;
 
@@ -10,6 +12,14 @@ namespace SharedUtils.Tests
         public static string Pasta => Path.GetDirectoryName(typeof(Dados).Assembly.Location);
 
         public static string Arquivo(string nome) => Path.Combine(Pasta, "data", nome);
+
+        public static string ArquivoDoLog => log4net.LogManager.GetRepository(typeof(BaseUtils).Assembly).GetAppenders().OfType<FileAppender>().Single().File;
+
+        public static string Log()
+        {
+            using (var leitor = new StreamReader(new FileStream(ArquivoDoLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return leitor.ReadToEnd();
+        }
 
         public static X509Certificate2 Certificado()
         {

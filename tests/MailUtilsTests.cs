@@ -51,7 +51,7 @@ namespace SharedUtils.Tests
         public void SendMail_EntregaTextoHtmlEAnexoAoServidor()
         {
             MailUtils.SendMail(" nfse@empresa.example ", "cliente@empresa.example", "resposta@empresa.example", "Texto", "corpo simples", Servidor, null, null, Porta);
-            MailUtils.SendMailHtml("nfse@empresa.example", "a@empresa.example;invalido;b@empresa.example", null, "Html", "<b>nota</b>", Servidor, null, null, Porta);
+            MailUtils.SendMailHtml("nfse@empresa.example", "a@empresa.example;invalido;B@Empresa.example", null, "Html", "<b>nota</b>", Servidor, null, null, Porta);
             var anexo = new Attachment(new MemoryStream(Encoding.UTF8.GetBytes("<Nfse/>")), "nota.xml");
             MailUtils.SendMailHtmlAtachment("nfse@empresa.example", "c@empresa.example", "copia@empresa.example", null, "Anexo", "<p>segue</p>", Servidor, null, null, anexo, Porta);
 
@@ -63,7 +63,7 @@ namespace SharedUtils.Tests
             Assert.Contains("text/plain", texto);
 
             var html = Mensagem("Html");
-            Assert.Contains("X-RcptTo: a@empresa.example, b@empresa.example", html);
+            Assert.Contains("X-RcptTo: a@empresa.example, B@Empresa.example", html);
             Assert.Contains("text/html", html);
 
             var comAnexo = Mensagem("Anexo");

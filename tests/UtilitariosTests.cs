@@ -22,8 +22,8 @@ namespace SharedUtils.Tests
             Assert.Equal("alertas@empresa.example", settings.ComunicarErrosSmpt);
             Assert.Equal("http://cep.example/ws?a=1&b=<2>", settings.WsZipCode);
 
-            settings.ComunicarErrosSmpt = "suporte@empresa.example";
-            Assert.Equal("suporte@empresa.example", settings.ComunicarErrosSmpt);
+            settings.ComunicarErrosSmpt = "contato@empresa.example";
+            Assert.Equal("contato@empresa.example", settings.ComunicarErrosSmpt);
 
             var texto = settings.ToString();
             Assert.Contains("Ambiente: 2" + Environment.NewLine, texto);
