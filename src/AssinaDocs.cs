@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Text;
 using System.IO;
 using log4net;
-using System.Diagnostics;
 using System.Collections;
 using System.Security.Cryptography.X509Certificates;
 using System.IO.Compression;

@@ -4,7 +4,6 @@ using System.Security.Cryptography.Xml;
 using System.Diagnostics;
 using System.IO;
 using log4net;
-using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.IO.Compression;
 using System.Web;

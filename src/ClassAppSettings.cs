@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Diagnostics;
 using log4net;
-using System.Diagnostics;
 using System.Xml.Serialization;
 using System.Globalization;
 using System.Web;
