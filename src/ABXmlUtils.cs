@@ -35,9 +35,7 @@ namespace SharedUtils
                     for (int i = 0; i < aencode.Length; i++)
                         ret[i] = Convert.ToByte(AuxInverteXml(i, (byte)aencode[i], (i > 0 ? (byte)aencode[i - 1] : (byte)0)));
 
-                    String res = Convert.ToBase64String(ret);
-
-                    return res;
+                    return Convert.ToBase64String(ret);
                 }
                 catch (Exception)
                 {
@@ -67,8 +65,7 @@ namespace SharedUtils
                     for (int i = 0; i < decodeMe.Length; i++)
                         result.Append(AuxInverteXml(i, decodeMe[i], (i > 0 ? (byte)result[i - 1] : (byte)0)));
 
-                    var retorno = result.Remove(0, 4).Remove(result.Length - 4, 4).ToString();
-                    return retorno;
+                    return result.Remove(0, 4).Remove(result.Length - 4, 4).ToString();
                 }
                 catch (Exception)
                 {

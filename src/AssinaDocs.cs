@@ -31,8 +31,7 @@ namespace SharedUtils
                 XmlNode loteNode = XmlUtils.FindXmlNode(doc, node);
 
                 // assina os rpss
-                string xml = loteNode.OuterXml;
-                MemoryStream msfromXml = new MemoryStream(ConvertUtils.StringToUTF8ByteArray(xml));
+                MemoryStream msfromXml = new MemoryStream(ConvertUtils.StringToUTF8ByteArray(loteNode.OuterXml));
                 XmlNode sig = SignDoc(msfromXml, cert);
                 XmlNode docSig = doc.ImportNode(sig, true);
                 loteNode.AppendChild(docSig);
@@ -113,8 +112,7 @@ namespace SharedUtils
                 Log.Debug($"Certificado ART(ProjN): [{certificado.FriendlyName}]");
 
                 //Cria tabela de HASH
-                byte[] hashValue = null;
-                hashValue = sha1.ComputeHash(Value);
+                byte[] hashValue = sha1.ComputeHash(Value);
 
                 //Configura formatador 
                 rsaFormatter.SetHashAlgorithm("SHA1");
@@ -132,12 +130,10 @@ namespace SharedUtils
                 Log.Info("Método AssinaTextoSHA1");
 
                 SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
-                byte[] hashValue = null;
 
                 //Cria tabela de HASH
-                hashValue = sha1.ComputeHash(ConvertUtils.ConvertStringToByte(value));
-                value = BitConverter.ToString(hashValue).Replace("-", string.Empty).ToLower();
-                return value;
+                byte[] hashValue = sha1.ComputeHash(ConvertUtils.ConvertStringToByte(value));
+                return BitConverter.ToString(hashValue).Replace("-", string.Empty).ToLower();
 
             }
         }
@@ -207,9 +203,7 @@ namespace SharedUtils
         {
             using (ThreadContext.Stacks["AssinaDocs"].Push("UTF8ByteArrayToString"))
             {
-                UTF8Encoding encoding = new UTF8Encoding();
-                string constructedString = encoding.GetString(characters);
-                return constructedString;
+                return new UTF8Encoding().GetString(characters);
             }
         }
 

@@ -92,15 +92,14 @@ namespace SharedUtils
 
                 if (File.Exists(certFileNameOrThumbPrintOrBase64))
                 {
-                    string certificado = certFileNameOrThumbPrintOrBase64;
-                    Log.Debug(String.Format("Carregando certificado.: {0}", certificado));
+                    Log.Debug(String.Format("Carregando certificado.: {0}", certFileNameOrThumbPrintOrBase64));
 
                     if (x509KeyStorageFlags)
-                        cert = AbreCertificado(certificado, senha, true);
+                        cert = AbreCertificado(certFileNameOrThumbPrintOrBase64, senha, true);
                     else
                     {
                         Log.Fatal("***** Veja se você não inverteu as campos máquina e usuário NO RETORNO *****");
-                        cert = AbreCertificado(certificado, senha, false);
+                        cert = AbreCertificado(certFileNameOrThumbPrintOrBase64, senha, false);
                     }
 
                 }
@@ -141,10 +140,8 @@ namespace SharedUtils
         {
             thumbPrint = System.Text.RegularExpressions.Regex.Replace(thumbPrint.ToUpper().Trim(), @"\s+", string.Empty);
 
-            X509Certificate2 cert = AbreCertificadoPorThumbPrint(StoreLocation.CurrentUser, thumbPrint)
+            return AbreCertificadoPorThumbPrint(StoreLocation.CurrentUser, thumbPrint)
                 ?? AbreCertificadoPorThumbPrint(StoreLocation.LocalMachine, thumbPrint);
-
-            return cert;
         }
         /// <summary>
         /// Recebe uma Location e o thumpbrint para retoranr o certificado de acordo.
@@ -197,7 +194,7 @@ namespace SharedUtils
 
             try
             {
-                byte[] buffer = Convert.FromBase64String(st);
+                Convert.FromBase64String(st);
                 return true;
             }
             catch (Exception)

@@ -4,7 +4,6 @@ using System.Security.Cryptography.Xml;
 using System.Diagnostics;
 using log4net;
 using System.Xml.Serialization;
-using System.Globalization;
 using System.Web;
 
 namespace SharedUtils
@@ -59,9 +58,9 @@ namespace SharedUtils
             get { return comunicarErrosSmpt; }
             set
             {
-                if (!string.IsNullOrWhiteSpace(value?.ToString(CultureInfo.InvariantCulture)))
+                if (!string.IsNullOrWhiteSpace(value))
                 {
-                    if (!value.Contains("@") && (value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ERRO") || value.ToString(CultureInfo.InvariantCulture).ToUpper().Contains("ON")))
+                    if (!value.Contains("@") && (value.ToUpper().Contains("ERRO") || value.ToUpper().Contains("ON")))
                         value = "alertas@empresa.example";
                 }
                 comunicarErrosSmpt = value;

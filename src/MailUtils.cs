@@ -44,10 +44,9 @@ namespace SharedUtils
                 // BeginInvoke, so this method returns before the message is sent. Errors only show
                 // up in the callback.
                 var s = new SendMessageDelegate(smtp.Send);
-                AsyncCallback cb = smtp_SendCompleted;
                 // The delegate is passed as the async state so the callback can call EndInvoke on
                 // the same instance.
-                s.BeginInvoke(message, cb, s);
+                s.BeginInvoke(message, smtp_SendCompleted, s);
             }
         }
 
@@ -126,8 +125,7 @@ namespace SharedUtils
                         {
                             // The address is validated after trimming, but the untrimmed text is
                             // what gets passed to MailAddress.
-                            var mailAddress = new MailAddress(m);
-                            collectionTo.Add(mailAddress);
+                            collectionTo.Add(new MailAddress(m));
                         }
                     }
                 }
@@ -156,8 +154,7 @@ namespace SharedUtils
                     {
                         if (ValidarEmail(m.Trim()))
                         {
-                            var mailAddress = new MailAddress(m);
-                            collectionTo.Add(mailAddress);
+                            collectionTo.Add(new MailAddress(m));
                         }
                     }
                 }
@@ -170,8 +167,7 @@ namespace SharedUtils
                     {
                         if (ValidarEmail(c.Trim()))
                         {
-                            var mailAddress = new MailAddress(c);
-                            collectionCc.Add(mailAddress);
+                            collectionCc.Add(new MailAddress(c));
                         }
                     }
                 }

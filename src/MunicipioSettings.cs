@@ -45,7 +45,6 @@ namespace SharedUtils
 
                     Log.Debug(string.Format("MUNICIPIOS DOCUMENTO De: {0}", fullnameConfig));
                     xmldoc.Load(fullnameConfig);
-                    var xmlnode = xmldoc.DocumentElement;
                     // This matches every Municipio element at any depth in the document.
                     var node = xmldoc.SelectNodes("//Municipio");
 
@@ -113,8 +112,7 @@ namespace SharedUtils
             using (log4net.ThreadContext.Stacks["NDC"].Push("ELEMENT"))
             {
                 // An unknown code or key throws KeyNotFoundException; it never returns null.
-                var sber = configByMunicipio[codIbgeMunicipio].GetConfig()[value.ToString()];
-                return sber;
+                return configByMunicipio[codIbgeMunicipio].GetConfig()[value.ToString()];
             }
         }
     }
