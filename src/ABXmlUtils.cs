@@ -44,9 +44,9 @@ namespace SharedUtils
             }
         }
 
-        private static Char AuxInverteXml(int b, byte m, byte o)
+        private static Char AuxInverteXml(int indice, byte valor, byte anterior)
         {
-            return Convert.ToChar(m ^ (b % 2 == 0 ? mascaraPar : mascaraImpar) ^ o);
+            return Convert.ToChar(valor ^ (indice % 2 == 0 ? mascaraPar : mascaraImpar) ^ anterior);
         }
 
         public static string DecodeText(string info)

@@ -183,8 +183,8 @@ namespace SharedUtils
                             //Assina o rps
                             MemoryStream msfromXml = new MemoryStream(ConvertUtils.StringToUTF8ByteArray(rpsList.ChildNodes[i].OuterXml));
                             XmlNode xmlSigned = SignDoc(msfromXml, cert);
-                            XmlNode xmlSigned2 = doc.ImportNode(xmlSigned, true);
-                            rpsList.ChildNodes[i].AppendChild(xmlSigned2);
+                            XmlNode docSig = doc.ImportNode(xmlSigned, true);
+                            rpsList.ChildNodes[i].AppendChild(docSig);
                         }
                     }
                 }
@@ -289,12 +289,12 @@ namespace SharedUtils
             using (ThreadContext.Stacks["AssinaDocs"].Push("GetId"))
             {
                 XmlAttribute xmlAttr = (XmlAttribute)doc.SelectSingleNode("//@Id");
-                XmlAttribute xmlAttr1 = (XmlAttribute)doc.SelectSingleNode("//@id");
+                XmlAttribute xmlAttrMinusculo = (XmlAttribute)doc.SelectSingleNode("//@id");
 
                 if (xmlAttr != null)
                     return xmlAttr.Value;
-                if (xmlAttr1 != null)
-                    return xmlAttr1.Value;
+                if (xmlAttrMinusculo != null)
+                    return xmlAttrMinusculo.Value;
                 Log.Info("O XML não tem uma tag Id para referencia della transform.");
                 return string.Empty;
             }

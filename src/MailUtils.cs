@@ -43,10 +43,10 @@ namespace SharedUtils
                 // The blocking Send runs on a thread-pool thread through the delegate's
                 // BeginInvoke, so this method returns before the message is sent. Errors only show
                 // up in the callback.
-                var s = new SendMessageDelegate(smtp.Send);
+                var sendDelegate = new SendMessageDelegate(smtp.Send);
                 // The delegate is passed as the async state so the callback can call EndInvoke on
                 // the same instance.
-                s.BeginInvoke(message, smtp_SendCompleted, s);
+                sendDelegate.BeginInvoke(message, smtp_SendCompleted, sendDelegate);
             }
         }
 

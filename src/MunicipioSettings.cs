@@ -46,12 +46,12 @@ namespace SharedUtils
                     Log.Debug(string.Format("MUNICIPIOS DOCUMENTO De: {0}", fullnameConfig));
                     xmldoc.Load(fullnameConfig);
                     // This matches every Municipio element at any depth in the document.
-                    var node = xmldoc.SelectNodes("//Municipio");
+                    var nodes = xmldoc.SelectNodes("//Municipio");
 
-                    if (node != null)
+                    if (nodes != null)
                     {
                         Log.Debug("MUNICIPIOS carregar do documento");
-                        foreach (XmlNode childNode in node)
+                        foreach (XmlNode childNode in nodes)
                         {
                             Log.Debug(string.Format("MUNICIPIOS Carregado: {0} codigo: {1}, classe: {2}, modelo: {3}",
                                 childNode.Attributes[MunicipioKeyValues.municipio.ToString()].Value,
