@@ -163,7 +163,7 @@ namespace SharedUtils
         {
             using (ThreadContext.Stacks["AssinaDocs"].Push("AssinaListaRps"))
             {
-                Log.Info("Assinando placsets da Lista de RPS");
+                Log.Info("Assinando os RPS da Lista de RPS");
                 //Carrega o xml
                 XmlDocument doc = new XmlDocument();
                 doc.Load(ms);
@@ -178,7 +178,7 @@ namespace SharedUtils
                     {
                         if (rpsList.ChildNodes[i].Name == child)
                         {
-                            Log.Debug(string.Format("Assinando placset {0} área {1}", child, i));
+                            Log.Debug(string.Format("Assinando {0} na posição {1}", child, i));
 
                             //Assina o rps
                             MemoryStream msfromXml = new MemoryStream(ConvertUtils.StringToUTF8ByteArray(rpsList.ChildNodes[i].OuterXml));
@@ -253,7 +253,7 @@ namespace SharedUtils
                     XmlDsigEnvelopedSignatureTransform env = new XmlDsigEnvelopedSignatureTransform();
                     reference.AddTransform(env);
 
-                    //Adiciona o método de ada canonização
+                    //Adiciona o método de canonização
                     XmlDsigC14NTransform c14 = new XmlDsigC14NTransform();
                     reference.AddTransform(c14);
 
@@ -295,7 +295,7 @@ namespace SharedUtils
                     return xmlAttr.Value;
                 if (xmlAttrMinusculo != null)
                     return xmlAttrMinusculo.Value;
-                Log.Info("O XML não tem uma tag Id para referencia della transform.");
+                Log.Info("O XML não tem uma tag Id para referencia da transform.");
                 return string.Empty;
             }
         }
