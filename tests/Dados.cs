@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using log4net.Appender;
 using System.Security.Cryptography.X509Certificates;
-using SharedUtils;
 
 namespace SharedUtils.Tests
 {
